@@ -32,13 +32,15 @@ post() # fields beyond the view state
         --data-urlencode "__EVENTVALIDATION=$(field __EVENTVALIDATION)" "$url")
 }
 
-# Error: no log for today yet, so the first query throws
+# Open before today's log exists: every query aborts, and each count is 0 so far
 for i in $(seq 60); do
     page=$(curl -s -o /dev/null -w '%{http_code}' "$url")
     [ "$page" = 000 ] || [ "$page" = 502 ] || break
     sleep 1
 done
-check "error without a log" 500
+page=$(curl -s "$url")
+check "open without a log" "id=\"lblNumSearches\">0 so far<" "id=\"lblNumRestores\">0 so far<" \
+    "id=\"lblNumRetrievals\">0 so far<"
 
 # Open
 mkdir -p "$(dirname "$log")"

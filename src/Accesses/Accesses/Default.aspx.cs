@@ -92,9 +92,10 @@ namespace Accesses
                     logRS.moveNext();
                 }
             }
-            catch (Exception cexp)
+            catch
             {
-                throw cexp;
+                //When this is first called, the log file may
+                //not have been created yet and the query aborts.
             }
 
             if (nCount == 0)
