@@ -47,7 +47,7 @@ mkdir -p "$(dirname "$log")"
 printf '#Software: Microsoft Internet Information Services 6.0\n#Fields: date time cs-method cs-uri-stem sc-status\n' > "$log"
 hit /search.asp 200; hit /cgi/Search_Now.asp 200; hit /search.asp 404; hit /restore.asp 200; hit /default.asp 200
 page=$(curl -s "$url")
-check open "id=\"Label1\">${log##*/}<" "id=\"lblIntervalLabel\">10<" "id=\"lblNumSearches\">2<" \
+check open "id=\"lblLogName\">${log##*/}<" "id=\"lblIntervalLabel\">10<" "id=\"lblNumSearches\">2<" \
     "id=\"lblNumRestores\">1<" "id=\"lblNumRetrievals\">0 so far<"
 
 # Refresh

@@ -8,7 +8,7 @@
     <form id="form1" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" />
         <p>
-            Log file: <asp:Label ID="Label1" runat="server" />
+            Log file: <asp:Label ID="lblLogName" runat="server" />
             <asp:ImageButton ID="cmdRefresh" runat="server" OnClick="btnRefresh_Click" AlternateText="Refresh" ImageUrl="~/refresh.png" />
         </p>
         <p>Updates every <asp:Label ID="lblIntervalLabel" runat="server" /> seconds.</p>

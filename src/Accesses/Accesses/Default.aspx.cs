@@ -45,7 +45,7 @@ namespace Accesses
 
             //create the log file name for the current day
             strLogName = "ex" + string.Format("{0:yyMMdd}", System.DateTime.Now) + ".log";
-            this.Label1.Text = strLogName;
+            this.lblLogName.Text = strLogName;
 
             ILogRecordset logRS = null;
             ILogRecord logRecord = null;

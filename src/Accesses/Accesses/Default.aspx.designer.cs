@@ -6,7 +6,7 @@ namespace Accesses
 
         protected global::System.Web.UI.ScriptManager ScriptManager1;
 
-        protected global::System.Web.UI.WebControls.Label Label1;
+        protected global::System.Web.UI.WebControls.Label lblLogName;
 
         protected global::System.Web.UI.WebControls.ImageButton cmdRefresh;
 
